@@ -288,10 +288,11 @@ namespace Common
                     string valuetowrite = "";
                     if (_scalefactor >= 0)
                     {
-                        // The display number is multiplied by 10 to the power of the scale, so
-                        // "12" at scale 2 becomes 1200. That result is written as hex of the
-                        // register's byte size.
-                        valuetowrite = CommonFunctions.NumToHex((long)(Convert.ToInt64(displayto) * Math.Pow(10, _scalefactor)), _bytesize);
+                        // The display number, decimals included, is multiplied by 10 to the power
+                        // of the scale and rounded, so "12" at scale 2 becomes 1200 and "12.5" at
+                        // scale 1 becomes 125. That result is written as hex of the register's
+                        // byte size.
+                        valuetowrite = CommonFunctions.NumToHex((long)Math.Round(Convert.ToDouble(displayto) * Math.Pow(10, _scalefactor)), _bytesize);
                     }
                     else if (_scalefactor == -1)
                     {
