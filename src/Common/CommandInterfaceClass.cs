@@ -218,9 +218,9 @@ namespace Common
             {
                 if (_scalefactor >= 0)
                 {
-                    // The raw number is multiplied by 0.1 to the power of the scale. For example,
+                    // The raw number is divided by 10 to the power of the scale. For example,
                     // 0x04D2 is 1234, and at scale 2 it shows 12.34.
-                    _displayvalue = ((Convert.ToInt64(CommonFunctions.HexToNum(hexword, _bytesize))) * Math.Pow(0.1, _scalefactor)).ToString();
+                    _displayvalue = ((Convert.ToInt64(CommonFunctions.HexToNum(hexword, _bytesize))) / Math.Pow(10, _scalefactor)).ToString();
                 }
                 else if (_scalefactor == -1)
                 {
@@ -247,7 +247,7 @@ namespace Common
                             {
                                 if (_subscalefactor >= 0)
                                 {
-                                    _displayvalue += ((Convert.ToInt64(CommonFunctions.HexToNum(cursubstring, _substringbytesize))) * Math.Pow(0.1, _subscalefactor)).ToString() + ", ";
+                                    _displayvalue += ((Convert.ToInt64(CommonFunctions.HexToNum(cursubstring, _substringbytesize))) / Math.Pow(10, _subscalefactor)).ToString() + ", ";
                                 }
                                 else if (_subscalefactor == -1)
                                 {
@@ -313,7 +313,7 @@ namespace Common
                         _hexword = valuetowrite;
                     }
                 }
-                catch { }
+                catch (Exception err) { throw err; }
             }
         }
     }

@@ -56,7 +56,7 @@ public class StoredValueTests
     {
         StoredValue limit = new StoredValue(0x16, 2, 1);
         limit.DisplayToHexValue = "4";
-        limit.DisplayToHexValue = "four";
+        Assert.Throws<System.FormatException>(() => limit.DisplayToHexValue = "four");
         Assert.Equal("0028", limit.Value);
 
         StoredValue bits = new StoredValue(0x10, 2, -2);
