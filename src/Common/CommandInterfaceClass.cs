@@ -220,7 +220,7 @@ namespace Common
                 {
                     // The raw number is divided by 10 to the power of the scale. For example,
                     // 0x04D2 is 1234, and at scale 2 it shows 12.34.
-                    _displayvalue = ((Convert.ToInt64(CommonFunctions.HexToNum(hexword, _bytesize))) / Math.Pow(10, _scalefactor)).ToString();
+                    _displayvalue = (Convert.ToInt64(CommonFunctions.HexToNum(hexword, _bytesize)) / Math.Pow(10, _scalefactor)).ToString();
                 }
                 else if (_scalefactor == -1)
                 {
@@ -242,12 +242,12 @@ namespace Common
                         // "100, 50, " with the trailing separator included.
                         for (substringcount = 0; substringcount < (_bytesize / _substringbytesize); substringcount++)
                         {
-                            cursubstring = hexword.Substring((substringcount) * 2 * _substringbytesize, 2 * _substringbytesize);
+                            cursubstring = hexword.Substring(substringcount * 2 * _substringbytesize, 2 * _substringbytesize);
                             if (cursubstring != "")
                             {
                                 if (_subscalefactor >= 0)
                                 {
-                                    _displayvalue += ((Convert.ToInt64(CommonFunctions.HexToNum(cursubstring, _substringbytesize))) / Math.Pow(10, _subscalefactor)).ToString() + ", ";
+                                    _displayvalue += (Convert.ToInt64(CommonFunctions.HexToNum(cursubstring, _substringbytesize)) / Math.Pow(10, _subscalefactor)).ToString() + ", ";
                                 }
                                 else if (_subscalefactor == -1)
                                 {
@@ -284,7 +284,6 @@ namespace Common
             {
                 try
                 {
-                    string displayto = value;
                     string valuetowrite = "";
                     if (_scalefactor >= 0)
                     {
@@ -292,19 +291,19 @@ namespace Common
                         // of the scale and rounded, so "12" at scale 2 becomes 1200 and "12.5" at
                         // scale 1 becomes 125. That result is written as hex of the register's
                         // byte size.
-                        valuetowrite = CommonFunctions.NumToHex((long)Math.Round(Convert.ToDouble(displayto) * Math.Pow(10, _scalefactor)), _bytesize);
+                        valuetowrite = CommonFunctions.NumToHex((long)Math.Round(Convert.ToDouble(value) * Math.Pow(10, _scalefactor)), _bytesize);
                     }
                     else if (_scalefactor == -1)
                     {
-                        valuetowrite = CommonFunctions.AsciiToHex(displayto);
+                        valuetowrite = CommonFunctions.AsciiToHex(value);
                     }
                     else if (_scalefactor == -2)
                     {
                         // Non-binary text leaves valuetowrite empty. The -3 format has no branch
                         // here, so it also leaves valuetowrite empty and Value stays unchanged.
-                        if (CommonFunctions.OnlyBinaryInString(displayto))
+                        if (CommonFunctions.OnlyBinaryInString(value))
                         {
-                            valuetowrite = CommonFunctions.BinToHex(displayto);
+                            valuetowrite = CommonFunctions.BinToHex(value);
                         }
                     }
                     if (valuetowrite != "")
