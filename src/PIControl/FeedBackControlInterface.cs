@@ -88,8 +88,8 @@ namespace PIControl
                 // Values above 3 are not rejected, so 5 sets both bits and reads back as 3. A
                 // negative value leaves both bits clear, because value > 1 is false and value % 2
                 // is 0 or -1, so it reads back as 0.
-                VFBInterface1.VFBSettings.StatusBitItem("LDD Selector MSB").Status = value > 1 ? true : false;
-                VFBInterface1.VFBSettings.StatusBitItem("LDD Selector LSB").Status = value % 2 == 1 ? true : false;
+                VFBInterface1.VFBSettings.StatusBitItem("LDD Selector MSB").Status = value > 1;
+                VFBInterface1.VFBSettings.StatusBitItem("LDD Selector LSB").Status = value % 2 == 1;
                 OnPropertyChanged("LDDFBInterface1");
 
             }
@@ -104,8 +104,8 @@ namespace PIControl
             set
             {
                 // Same packing as LDDFBInterface1, applied to the second VFB interface.
-                VFBInterface2.VFBSettings.StatusBitItem("LDD Selector MSB").Status = value > 1 ? true : false;
-                VFBInterface2.VFBSettings.StatusBitItem("LDD Selector LSB").Status = value % 2 == 1 ? true : false;
+                VFBInterface2.VFBSettings.StatusBitItem("LDD Selector MSB").Status = value > 1;
+                VFBInterface2.VFBSettings.StatusBitItem("LDD Selector LSB").Status = value % 2 == 1;
                 OnPropertyChanged("LDDFBInterface2");
 
             }
@@ -234,8 +234,8 @@ namespace PIControl
                 {
                     // Only NotImplementedException is caught. Stored text that Convert.ToInt16
                     // cannot parse throws to the caller.
-                    int az = Convert.ToInt16(CommandAndControl.GetStoredValue("FeedBackControlOptions"));
-                    switch (az)
+                    int feedbackcode = Convert.ToInt16(CommandAndControl.GetStoredValue("FeedBackControlOptions"));
+                    switch (feedbackcode)
                     {
                         case 0:
                             {
@@ -266,33 +266,33 @@ namespace PIControl
             {
                 // 4 marks a value with no stored code, so choosing Unknown writes nothing and
                 // raises no change notification.
-                int az = 4;
+                int feedbackcode = 4;
                 switch (value)
                 {
                     case FeedBackControlOptions.Current:
                         {
-                            az = 0;
+                            feedbackcode = 0;
                             break;
                         }
                     case FeedBackControlOptions.Duty:
                         {
-                            az = 1;
+                            feedbackcode = 1;
                             break;
                         }
                     case FeedBackControlOptions.PEC:
                         {
-                            az = 2;
+                            feedbackcode = 2;
                             break;
                         }
                     default:
                         {
-                            az = 4;
+                            feedbackcode = 4;
                             break;
                         }
                 }
-                if (az < 4)
+                if (feedbackcode < 4)
                 {
-                    CommandAndControl.WriteStoredValue("FeedBackControlOptions", az.ToString());
+                    CommandAndControl.WriteStoredValue("FeedBackControlOptions", feedbackcode.ToString());
                     OnPropertyChanged("FeedBackMethod");
                 }
             }
@@ -621,7 +621,7 @@ namespace PIControl
             }
             set
             {
-                _QuickStartStep.MyDecimalQueriedValue = (decimal)value;
+                _QuickStartStep.MyDecimalQueriedValue = value;
                 OnPropertyChanged("QuickStartStep");
             }
         }
@@ -645,7 +645,7 @@ namespace PIControl
             }
             set
             {
-                _AutoShutDownStep.MyDecimalQueriedValue = (decimal)value;
+                _AutoShutDownStep.MyDecimalQueriedValue = value;
                 OnPropertyChanged("AutoShutDownStep");
             }
         }
@@ -750,7 +750,7 @@ namespace PIControl
                         // QuickStartErrorIndicatorBits needs at least as many entries as the alarm
                         // word has bits. A shorter list throws an index error that this catch does
                         // not handle.
-                        StatusBitLister selectedbit = CommandAndControl.QuickStartErrorIndicatorBits.statuslist()[(int)(i)];
+                        StatusBitLister selectedbit = CommandAndControl.QuickStartErrorIndicatorBits.statuslist()[i];
                         // List entry i is paired with bit Count()-i-1, so the name list runs in
                         // the opposite order to the bit index.
                         deliverval += (StatusWord.GetBit(alarmbits, (alarmbits.Count() - i - 1)) ? selectedbit.name + "\n" : "");
